@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using httpPrintServer;
+using Xunit;
+
+public class Form1Tests
+{
+	const string prefix = "http://localhost:18082/";
+	static readonly string pdfDir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+
+	static void install(string printer)
+	{
+		RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\TelsaVio");
+		key.SetValue("Copies", "1");
+		key.SetValue("prefString", prefix);
+		key.SetValue("PrinterName", printer);
+		key.Close();
+	}
+
+	static Form1 show(params string[] args)
+	{
+		var form = new Form1 { runArgs = args };
+		form.Show();
+		Application.DoEvents();
+		return form;
+	}
+
+	static Button button1(Form1 form) { return (Button)form.Controls["button1"]; }
+
+	static string get(string path) { return new WebClient().DownloadString(prefix + path); }
+
+	static string postHtml(string html)
+	{
+		return new WebClient().UploadString(prefix + "htmlPrint", "htmlText=" + Uri.EscapeDataString(html));
+	}
+
+	// Runs the action and returns the PDF that cups-pdf writes for it.
+	static string newPdf(Action action)
+	{
+		Directory.CreateDirectory(pdfDir);
+		var before = Directory.GetFiles(pdfDir);
+		action();
+		for (int i = 0; i < 120; i++) {
+			var added = Directory.GetFiles(pdfDir).Except(before).FirstOrDefault();
+			if (added != null) { Thread.Sleep(500); return added; }
+			Thread.Sleep(250);
+		}
+		throw new TimeoutException("no PDF in " + pdfDir);
+	}
+
+	static string run(string file, string args)
+	{
+		var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true });
+		string output = p.StandardOutput.ReadToEnd();
+		p.WaitForExit();
+		return output;
+	}
+
+	[Fact]
+	public void HiddenStartServesFormAndPrintsPostedHtml()
+	{
+		install("PDF");
+		var form = show("/hide");
+		try {
+			Assert.Equal("Остановить", button1(form).Text);
+			Assert.Contains("<form action=\"./htmlPrint\" method=\"POST\">", get("form"));
+			string pdf = newPdf(() => Assert.Equal("ok", postHtml("<p>Hello <b>TelsaVio</b> &amp; printer</p>")));
+			Assert.Contains("Hello TelsaVio & printer", run("pdftotext", "\"" + pdf + "\" -"));
+		} finally { form.Close(); }
+	}
+
+	[Fact]
+	public void SecondClickStopsServer()
+	{
+		install("PDF");
+		var form = show();
+		try {
+			button1(form).PerformClick();
+			Assert.Contains("<form", get("form"));
+			button1(form).PerformClick();
+			Assert.Equal("Запустить", button1(form).Text);
+			Assert.Throws<WebException>(() => get("form"));
+		} finally { form.Close(); }
+	}
+
+	[Fact]
+	public void NoPrinterChosenKeepsServerStopped()
+	{
+		install("null");
+		var form = show();
+		try {
+			button1(form).PerformClick();
+			Assert.Equal("Запустить", button1(form).Text);
+			Assert.Throws<WebException>(() => get("form"));
+		} finally { form.Close(); }
+	}
+
+	[Fact]
+	public void LoadSettingsFailsWithoutInstallation()
+	{
+		Registry.CurrentUser.DeleteSubKeyTree("Software\\TelsaVio", false);
+		Assert.False(new Form1().loadSettings());
+	}
+}
