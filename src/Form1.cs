@@ -28,6 +28,7 @@ namespace httpPrintServer
 		
 		private IContainer components;
 		private Button button1;
+		private Button button2;
 		private NotifyIcon notifyIcon1;
 		private Label label1;
 		
@@ -153,6 +154,7 @@ namespace httpPrintServer
 			components = new Container();
 			ComponentResourceManager resources = new ComponentResourceManager(typeof(Form1));
 			button1 = new Button();
+			button2 = new Button();
 			notifyIcon1 = new NotifyIcon(components);
 			label1 = new Label();
 			this.SuspendLayout();
@@ -166,6 +168,16 @@ namespace httpPrintServer
 			button1.Text = "Запустить";
 			button1.UseVisualStyleBackColor = true;
 			button1.Click += new EventHandler(button1_Click);
+			// 
+			// button2
+			// 
+			button2.Location = new Point(225, 151);
+			button2.Name = "button2";
+			button2.Size = new Size(156, 47);
+			button2.TabIndex = 2;
+			button2.Text = "Принтер";
+			button2.UseVisualStyleBackColor = true;
+			button2.Click += new EventHandler(button2_Click);
 			// 
 			// notifyIcon1
 			// 
@@ -190,6 +202,7 @@ namespace httpPrintServer
 			this.ClientSize = new Size(406, 263);
 			this.Controls.Add(label1);
 			this.Controls.Add(button1);
+			this.Controls.Add(button2);
 			this.FormBorderStyle = FormBorderStyle.FixedSingle;
 			this.Icon = (Icon)resources.GetObject("$this.Icon");
 			this.Name = "Form1";

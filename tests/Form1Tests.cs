@@ -75,6 +75,22 @@ public class Form1Tests
 	}
 
 	[Fact]
+	public void SavedPrinterChoiceIsLoadedAndPrintedWith()
+	{
+		install("null");
+		var chooser = new Form1();
+		chooser.loadSettings();
+		chooser.defConfig.PrinterName = "PDF";
+		chooser.defConfig.Copies = 2;
+		chooser.saveSettings();
+		var form = show("/hide");
+		try {
+			string pdf = newPdf(() => postHtml("<p>two copies</p>"));
+			Assert.Matches(@"Pages:\s+2\s", run("pdfinfo", "\"" + pdf + "\""));
+		} finally { form.Close(); }
+	}
+
+	[Fact]
 	public void SecondClickStopsServer()
 	{
 		install("PDF");
