@@ -3,6 +3,7 @@ using System.Drawing.Printing;
 using System.Drawing;
 using System.Drawing.Html;
 using System.IO;
+using System.Net;
 using System.Windows.Forms;
 
 namespace httpPrintServer
@@ -16,6 +17,7 @@ namespace httpPrintServer
 		private Size imgSize;
 		
 		private string pngUrl = "";
+		private Image img;
 		
 		public printClass(string _PrinterName, short _Copies)
 		{
@@ -26,6 +28,7 @@ namespace httpPrintServer
 			printDocument.PrintPage += (sender, args) =>
 		    {
 		        var g = args.Graphics;
+		        if (img != null) { g.DrawImage(img, new Rectangle(new Point(0, 0), img.Size)); return; }
 		        var container = new InitialContainer(htmlPage);
 				
 		        container.SetBounds(new Rectangle(new Point(0, 0), imgSize));
@@ -45,6 +48,9 @@ namespace httpPrintServer
 		}
 		
 		public void doPrint(string _imgUrl){
+			pngUrl = HttpUtility.UrlDecode(_imgUrl);
+			img = Image.FromStream(new MemoryStream(new WebClient().DownloadData(pngUrl)));
+			try { printDocument.Print(); } finally { img = null; }
 		}
 
 	}

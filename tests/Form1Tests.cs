@@ -91,6 +91,23 @@ public class Form1Tests
 	}
 
 	[Fact]
+	public void GetPrintPrintsPictureThenHtmlStillPrintsText()
+	{
+		install("PDF");
+		string png = Path.Combine(Path.GetTempPath(), "telsavio-test.png");
+		var picture = new System.Drawing.Bitmap(40, 30);
+		System.Drawing.Graphics.FromImage(picture).Clear(System.Drawing.Color.Red);
+		picture.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+		var form = show("/hide");
+		try {
+			string pdf = newPdf(() => get("print?url=" + Uri.EscapeDataString(new Uri(png).AbsoluteUri)));
+			Assert.Contains(" image ", run("pdfimages", "-list \"" + pdf + "\""));
+			pdf = newPdf(() => postHtml("<p>after picture</p>"));
+			Assert.Contains("after picture", run("pdftotext", "\"" + pdf + "\" -"));
+		} finally { form.Close(); }
+	}
+
+	[Fact]
 	public void SecondClickStopsServer()
 	{
 		install("PDF");
