@@ -30,16 +30,36 @@ public class Form1Tests
 		return form;
 	}
 
+	// Lets the X events of the form settle, so that a closed form has stopped its server before the next one starts.
+	static void pump()
+	{
+		for (int i = 0; i < 5; i++) { Application.DoEvents(); Thread.Sleep(30); }
+	}
+
+	static void close(Form1 form)
+	{
+		form.Close();
+		pump();
+	}
+
 	static Button button1(Form1 form) { return (Button)form.Controls["button1"]; }
 
-	static string get(string path) { return new WebClient().DownloadString(prefix + path); }
+	// The server thread starts listening a moment after the start: a refused call is tried again for two seconds.
+	static string send(Func<WebClient, string> call)
+	{
+		for (int i = 0; ; i++) {
+			try { return call(new WebClient()); } catch (WebException) when (i < 20) { Thread.Sleep(100); }
+		}
+	}
+
+	static string get(string path) { return send(client => client.DownloadString(prefix + path)); }
 
 	static string postHtml(string html)
 	{
-		return new WebClient().UploadString(prefix + "htmlPrint", "htmlText=" + Uri.EscapeDataString(html));
+		return send(client => client.UploadString(prefix + "htmlPrint", "htmlText=" + Uri.EscapeDataString(html)));
 	}
 
-	// Runs the action and returns the PDF that cups-pdf writes for it.
+	// Runs the action and returns the PDF that cups-pdf writes for it, once CUPS has no job left.
 	static string newPdf(Action action)
 	{
 		Directory.CreateDirectory(pdfDir);
@@ -47,7 +67,7 @@ public class Form1Tests
 		action();
 		for (int i = 0; i < 120; i++) {
 			var added = Directory.GetFiles(pdfDir).Except(before).FirstOrDefault();
-			if (added != null) { Thread.Sleep(500); return added; }
+			if (added != null && run("lpstat", "-o") == "") { return added; }
 			Thread.Sleep(250);
 		}
 		throw new TimeoutException("no PDF in " + pdfDir);
@@ -71,7 +91,7 @@ public class Form1Tests
 			Assert.Contains("<form action=\"./htmlPrint\" method=\"POST\">", get("form"));
 			string pdf = newPdf(() => Assert.Equal("ok", postHtml("<p>Hello <b>TelsaVio</b> &amp; printer</p>")));
 			Assert.Contains("Hello TelsaVio & printer", run("pdftotext", "\"" + pdf + "\" -"));
-		} finally { form.Close(); }
+		} finally { close(form); }
 	}
 
 	[Fact]
@@ -87,7 +107,7 @@ public class Form1Tests
 		try {
 			string pdf = newPdf(() => postHtml("<p>two copies</p>"));
 			Assert.Matches(@"Pages:\s+2\s", run("pdfinfo", "\"" + pdf + "\""));
-		} finally { form.Close(); }
+		} finally { close(form); }
 	}
 
 	[Fact]
@@ -104,7 +124,7 @@ public class Form1Tests
 			Assert.Contains(" image ", run("pdfimages", "-list \"" + pdf + "\""));
 			pdf = newPdf(() => postHtml("<p>after picture</p>"));
 			Assert.Contains("after picture", run("pdftotext", "\"" + pdf + "\" -"));
-		} finally { form.Close(); }
+		} finally { close(form); }
 	}
 
 	[Fact]
@@ -115,10 +135,13 @@ public class Form1Tests
 		try {
 			button1(form).PerformClick();
 			Assert.Contains("<form", get("form"));
+			form.Show();
+			form.WindowState = FormWindowState.Normal;
+			pump();
 			button1(form).PerformClick();
 			Assert.Equal("Запустить", button1(form).Text);
 			Assert.Throws<WebException>(() => get("form"));
-		} finally { form.Close(); }
+		} finally { close(form); }
 	}
 
 	[Fact]
@@ -130,7 +153,7 @@ public class Form1Tests
 			button1(form).PerformClick();
 			Assert.Equal("Запустить", button1(form).Text);
 			Assert.Throws<WebException>(() => get("form"));
-		} finally { form.Close(); }
+		} finally { close(form); }
 	}
 
 	[Fact]
