@@ -100,6 +100,7 @@ public class Form1Tests
 		install("null");
 		var chooser = new Form1();
 		chooser.loadSettings();
+		// What button2_Click takes from the print dialog before it saves (the dialog itself is modal).
 		chooser.defConfig.PrinterName = "PDF";
 		chooser.defConfig.Copies = 2;
 		chooser.saveSettings();
@@ -135,7 +136,7 @@ public class Form1Tests
 		try {
 			button1(form).PerformClick();
 			Assert.Contains("<form", get("form"));
-			form.Show();
+			form.Show(); // as the tray icon's double-click does
 			form.WindowState = FormWindowState.Normal;
 			pump();
 			button1(form).PerformClick();
