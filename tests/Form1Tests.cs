@@ -11,7 +11,7 @@ using Xunit;
 public class Form1Tests
 {
 	const string prefix = "http://localhost:18082/";
-	static readonly string pdfDir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+	static readonly string pdfDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
 
 	static void install(string printer)
 	{
