@@ -20,9 +20,10 @@ namespace httpPrintServer
 			listener.Start();
 			while (true)
             {
+                HttpListenerContext context = null;
                 try
                 {
-                    HttpListenerContext context = listener.GetContext();
+                    context = listener.GetContext();
                     HttpListenerRequest request = context.Request;
 
                     string responseString = "ok";
@@ -66,7 +67,9 @@ namespace httpPrintServer
                 }
                 catch (Exception e)
                 {
-                    MessageBox.Show(e.Message);
+                    if (context == null) { MessageBox.Show(e.Message); continue; }
+                    try { context.Response.StatusCode = 500; context.Response.Close(); } catch { context.Response.Abort(); }
+                    ThreadPool.QueueUserWorkItem(_ => MessageBox.Show(e.Message));
                 }
             }
 		}

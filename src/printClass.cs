@@ -42,6 +42,7 @@ namespace httpPrintServer
 			htmlPage=html;
 			var imgSrc = TheArtOfDev.HtmlRenderer.WinForms.HtmlRender.RenderToImage(html);
 			imgSize = new Size(imgSrc.Width, imgSrc.Height);
+			imgSrc.Dispose();
 			
 			printDocument.Print();
 			}catch (IOException aex){MessageBox.Show(aex.Message);}

@@ -125,6 +125,14 @@ public class Form1Tests
 			Assert.Contains(" image ", run("pdfimages", "-list \"" + pdf + "\""));
 			pdf = newPdf(() => postHtml("<p>after picture</p>"));
 			Assert.Contains("after picture", run("pdftotext", "\"" + pdf + "\" -"));
+			// A print call that fails is answered with an error, and the server goes on serving.
+			var error = Assert.Throws<WebException>(() => new WebClient().DownloadString(prefix + "print"));
+			Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)error.Response).StatusCode);
+			Assert.Contains("<form", get("form"));
+			// The error box stays open beside the server; it is closed as the user would.
+			Form box = null;
+			for (int i = 0; i < 20 && box == null; i++) { pump(); box = Application.OpenForms.OfType<Form>().FirstOrDefault(f => f.Modal); }
+			box.Invoke(new MethodInvoker(box.Close));
 		} finally { close(form); }
 	}
 
