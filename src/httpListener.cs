@@ -29,8 +29,8 @@ namespace httpPrintServer
                     string responseString = "ok";
                     
                     if ((request.Url.AbsolutePath.IndexOf("print")>-1)&&(request.HttpMethod=="GET")){
-                    	string[] pAw = request.RawUrl.Split('=');
-                    	printObj.doPrint(pAw[1]);
+                    	string[] urlParts = request.RawUrl.Split('=');
+                    	printObj.doPrint(urlParts[1]);
                     }
                     
                     if (request.Url.AbsolutePath.IndexOf("form")>-1){
