@@ -99,8 +99,8 @@ namespace httpPrintServer
 		{
 			PrintDialog dialog = new PrintDialog();
 			if (dialog.ShowDialog() == DialogResult.OK) {
-				defConfig.PrinterName = (string)dialog.PrinterSettings.PrinterName;
-				defConfig.Copies 	  = (short)dialog.PrinterSettings.Copies;
+				defConfig.PrinterName = dialog.PrinterSettings.PrinterName;
+				defConfig.Copies 	  = dialog.PrinterSettings.Copies;
 			}
 			saveSettings();
 		}
